@@ -106,7 +106,7 @@ namespace Subassembly {
             using (Microsoft.CSharp.CSharpCodeProvider compiler = new Microsoft.CSharp.CSharpCodeProvider()) {
                 var compilerResult = compiler.CompileAssemblyFromSource(compilerParams, sourceCodes);
                 if (compilerResult.Errors.HasErrors) {
-                    throw new ApplicationException("Failed to compile assembly from source!" + compilerResult.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(compilerResult.Errors)));
                 }
             }
         }

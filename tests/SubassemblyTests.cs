@@ -78,4 +78,15 @@ public class SubassemblyTests : IDisposable {
         Assert.Equal("", output);
         Assert.Contains("NullReferenceException", error);
     }
+
+    [Fact]
+    public void TemplateThatDoesNotCompileIsReportedWithItsErrors() {
+        File.WriteAllText(Template, File.ReadAllText(Template).Replace("%Version_Proxy%\";", "%Version_Proxy%\""));
+        var (exitCode, _, error) = Start();
+
+        Assert.NotEqual(0, exitCode);
+        Assert.Contains("Failed to compile assembly from source!", error);
+        Assert.Matches(@"error CS\d{4}", error);
+        Assert.False(File.Exists(ProxyDll));
+    }
 }
