@@ -40,8 +40,6 @@ namespace Subassembly {
                     if (dllDate < tplDate)              // the template has been updated since last proxy Dll generation time
                         proxyDLLInvalid = true;
                 }
-                else
-                    return;
             }
 
             // Reached when the DLL is missing or older than the template; a missing DLL with a
@@ -70,8 +68,8 @@ namespace Subassembly {
                 CompileCodes(proxyDLLCode, assembliesReferenced, proxyDLLFile);
             }
 
-            // Also runs when the DLL is present and up to date, loading the existing file
-            // unchanged.
+            // Also runs when the DLL is present and up to date or has no template beside it,
+            // loading the existing file unchanged.
             InitializeMethods(proxyDLLFile);
         }
 

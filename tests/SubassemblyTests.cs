@@ -56,6 +56,9 @@ public class SubassemblyTests : IDisposable {
 
         Assert.Equal(0, exitCode);
         Assert.Contains("Redraw" + Values, output);
+
+        File.Delete(Template);
+        Assert.Contains("Redraw" + Values, Start().Output);
     }
 
     // Error paths
