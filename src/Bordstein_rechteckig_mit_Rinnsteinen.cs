@@ -88,9 +88,10 @@ namespace Subassembly {
                 _subassemblyProxy = Activator.CreateInstance(classType);
             }
             catch (Exception ex) {
-                // Failures are only printed to debug output; the method fields may stay null,
-                // making the instance methods throw NullReferenceException.
+                // Failures are printed to debug output and passed on, so the static constructor
+                // fails with their cause.
                 System.Diagnostics.Debug.Print("Error getting subassembly proxy methods: " + ex.Message + ex.StackTrace);
+                throw;
             }
         }
 

@@ -73,13 +73,13 @@ public class SubassemblyTests : IDisposable {
     }
 
     [Fact]
-    public void ProxyClassUnderAnotherNameLeavesTheCallsUnbound() {
+    public void ProxyClassUnderAnotherNameFailsWithItsCause() {
         File.WriteAllText(Template, File.ReadAllText(Template).Replace("class %SubassemblyClassName_Proxy%", "class Other"));
         var (exitCode, output, error) = Start();
 
         Assert.NotEqual(0, exitCode);
         Assert.Equal("", output);
-        Assert.Contains("NullReferenceException", error);
+        Assert.Contains("TypeLoadException", error);
     }
 
     [Fact]
