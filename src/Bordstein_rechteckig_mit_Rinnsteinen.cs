@@ -54,11 +54,7 @@ namespace Subassembly {
                 proxyDLLCode = proxyDLLCode.Replace(@"%Version_Proxy%", @"10.5.604.0");
     
                 //  Compile proxy dll
-                string Reference1 = "System.Windows.Forms.dll";
-                string Reference2 = "Microsoft.CSharp.dll";
-                string Reference3 = "System.dll";
-
-                string[] assembliesReferenced = { Reference1, Reference2, Reference3 };
+                string[] assembliesReferenced = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // generate proxy Dll
                 if (System.IO.File.Exists(proxyDLLFile)) // if the output Dll existed, delete
