@@ -93,7 +93,7 @@ namespace Subassembly {
 
         // compile the given source code into a Dll
         static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath) {
-            // The true argument makes the compiler keep the assembly in memory as well as writing
+            // The true argument includes debug information, so a symbol file is written beside
             // outputDLLPath.
             System.CodeDom.Compiler.CompilerParameters compilerParams = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
             compilerParams.GenerateExecutable = false;
